@@ -5,6 +5,93 @@ using UnityEngine;
 
 namespace OdinsPantry
 {
+    /// <summary>One food as it is on the shared data. Kept apart from the MonoBehaviours.</summary>
+    internal sealed class FoodInfo
+    {
+        public string Key;
+        public string Prefab;
+        public string Name;
+        public float Health;
+        public float Stamina;
+        public float Eitr;
+        public float BurnTime;
+        public bool Forage;
+
+        /// <summary>
+        /// Scores rank foods by the preferred stat, with the other two at 30% weight. For Health
+        /// 50, Stamina 20 and Eitr 0, the Health preference scores 50 + 0.3 × 20 = 56. Any other
+        /// preference value scores the plain sum, 70.
+        /// </summary>
+        public float Score(FoodPreference pref)
+        {
+            switch (pref)
+            {
+                case FoodPreference.Health: return Health + 0.3f * (Stamina + Eitr);
+                case FoodPreference.Stamina: return Stamina + 0.3f * (Health + Eitr);
+                case FoodPreference.Eitr: return Eitr + 0.3f * (Health + Stamina);
+                default: return Health + Stamina + Eitr;
+            }
+        }
+    }
+
+    internal sealed class BellyFood
+    {
+        public FoodInfo Food;
+        public float SecondsLeft;
+        public float Health;
+        public float Stamina;
+        public float Eitr;
+        public bool CanTopUp;
+    }
+
+    internal sealed class EatOption
+    {
+        public FoodInfo Food;
+        public int Count;
+        /// <summary>Already in the belly and not yet ready to be eaten again.</summary>
+        public bool StillEaten;
+    }
+
+    internal sealed class CookOption
+    {
+        public FoodInfo Food;
+        public int PerBatch = 1;
+        /// <summary>How many of these can be made with what is to hand.</summary>
+        public int Batches;
+        public string Station;
+        public int StationLevel = 1;
+        public bool StationNearby = true;
+        /// <summary>The one missing ingredient, if there is exactly one.</summary>
+        public string MissingName;
+        public int MissingAmount;
+    }
+
+    internal sealed class Pick
+    {
+        public FoodInfo Food;
+        public bool NeedsCooking;
+        public bool InBelly;
+    }
+
+    internal sealed class PantryResult
+    {
+        public Heightmap.Biome Biome;
+        public string BiomeName;
+        public int ChestsSearched;
+
+        public readonly List<BellyFood> Belly = new List<BellyFood>();
+        public readonly List<EatOption> Eat = new List<EatOption>();
+        public readonly List<CookOption> Cook = new List<CookOption>();
+        public readonly List<CookOption> OneShort = new List<CookOption>();
+        public readonly List<Pick> Picks = new List<Pick>();
+
+        public float BaseHealth;
+        public float BaseStamina;
+        public float PickHealth;
+        public float PickStamina;
+        public float PickEitr;
+    }
+
     /// <summary>
     /// Counts what you can eat now, what you could cook now, and which three foods would serve you best.
     ///
@@ -523,7 +610,7 @@ namespace OdinsPantry
 
         private static string BiomeName(Heightmap.Biome biome)
         {
-            if (biome == Heightmap.Biome.None) return "the wilds";
+            if (biome == Heightmap.Biome.None) return "wilds";
             // A token without a translation comes back in brackets.
             var loc = Localize("$biome_" + biome.ToString().ToLowerInvariant());
             // A result starting with "[" means the token has no translation, so the enum name is
