@@ -236,12 +236,12 @@ public class TextViewer : MonoBehaviour
 
     private void Awake() => instance = this;
 
-    public void ShowText(Style style, string topic, string textId, bool autoHide)
+    public void ShowText(Style style, string topic, string text, bool autoHide)
     {
         Topic = topic;
-        Text = textId;
+        Text = text;
         m_visible = true;
-        Console.WriteLine(topic + "\n" + Regex.Replace(textId, "<[^>]+>", "") + "\n");
+        Console.WriteLine(topic + "\n" + Regex.Replace(text, "<[^>]+>", "") + "\n");
     }
 
     public bool IsVisible() => m_visible;

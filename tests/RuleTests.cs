@@ -52,19 +52,19 @@ namespace OdinsPantry.Tests
             var w = new World();
             var raw = w.Item("RawMeat");
             var berries = w.Item("Raspberry", 7, 20);
+            var cooked = w.Item("CookedMeat", 30, 10);
             w.Bag(raw, 1);
             w.Bag(berries, 1);
             Assert.True(Pantry.Compute(true).Eat.Single().Food.Forage);
 
             w.Recipe(berries, (raw, 5));
+            Assert.False(Pantry.Compute(true).Eat.Single().Food.Forage);
+
             var grill = Engine.Prefab("piece_cookingstation").AddComponent<CookingStation>();
             grill.m_name = "$piece_cookingstation";
-            grill.m_conversion.Add(new CookingStation.ItemConversion { m_from = raw, m_to = w.Item("CookedMeat", 30, 10) });
+            grill.m_conversion.Add(new CookingStation.ItemConversion { m_from = raw, m_to = cooked });
             w.Scene.m_prefabs.Add(grill.gameObject);
-
-            var result = Pantry.Compute(true);
-            Assert.False(result.Eat.Single().Food.Forage);
-            Assert.Equal("CookedMeat", result.Cook.Single().Food.Prefab);
+            Assert.Equal("CookedMeat", Pantry.Compute(true).Cook.Single().Food.Prefab);
         }
 
         [Fact]
