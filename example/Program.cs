@@ -30,12 +30,11 @@ ItemDrop Item(string prefab, string word, float health = 0, float stamina = 0, f
 }
 ItemDrop.ItemData Stack(ItemDrop item, int count)
     => new ItemDrop.ItemData { m_shared = item.m_itemData.m_shared, m_stack = count, m_dropPrefab = item.gameObject };
-Recipe Cook(ItemDrop food, CraftingStation station, int level, params (ItemDrop item, int amount)[] needs)
+void Cook(ItemDrop food, CraftingStation station, int level, params (ItemDrop item, int amount)[] needs)
 {
     var recipe = new Recipe { m_item = food, m_craftingStation = station, m_minStationLevel = level,
         m_resources = needs.Select(n => new Piece.Requirement { m_resItem = n.item, m_amount = n.amount }).ToArray() };
     db.m_recipes.Add(recipe);
-    return recipe;
 }
 
 var raspberry = Item("Raspberry", "Raspberries", 7, 20, 600);

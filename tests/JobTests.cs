@@ -79,7 +79,7 @@ namespace OdinsPantry.Tests
             (mine.m_privacy, mine.m_creator) = (Container.PrivacySetting.Private, 1);
             w.Chest(5, Stack(honey, 1)).gameObject.AddComponent<TombStone>();
             w.Chest(25, Stack(honey, 1));
-            var warded = w.Chest(8, Stack(honey, 1));
+            w.Chest(8, Stack(honey, 1));
             var ward = new GameObject("guard_stone(Clone)").AddComponent<PrivateArea>();
             (ward.m_radius, ward.transform.position) = (2, new Vector3(8, 0, 0));
             ward.m_permitted.Add(2);
