@@ -160,7 +160,7 @@ namespace OdinsPantry
         /// <summary>
         /// Returns a count only when the list is cut off. A null aside leaves it out of the header.
         /// </summary>
-        private static string Count(int count, int max) => count > max ? "<color=#B0B0B0>(" + count + ")</color>" : null;
+        private static string Count(int count, int max) => count > max ? "<color=" + NoteColor + ">(" + count + ")</color>" : null;
 
         private static string Where(CookOption o)
         {
